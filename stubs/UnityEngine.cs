@@ -16,10 +16,7 @@ namespace UnityEngine {
 
 	public enum KeyCode { None = 0, Escape = 27 }
 
-	public class Object {
-	}
-
-	public class GameObject : Object {
+	public class GameObject {
 		List<Component> components = new List<Component> ();
 		public bool activeSelf = true;
 		public Transform transform;
@@ -39,7 +36,7 @@ namespace UnityEngine {
 		internal IEnumerable<MonoBehaviour> behaviours { get { return components.OfType<MonoBehaviour> (); } }
 	}
 
-	public class Component : Object {
+	public class Component {
 		public GameObject gameObject;
 		public Transform transform { get { return gameObject.transform; } }
 		public T GetComponent<T> () where T : Component { return gameObject.GetComponent<T> (); }
@@ -66,7 +63,7 @@ namespace UnityEngine {
 	public class Canvas : Behaviour {
 	}
 
-	public class AudioClip : Object {
+	public class AudioClip {
 	}
 
 	public class AudioSource : Behaviour {

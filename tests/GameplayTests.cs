@@ -28,12 +28,15 @@ public class GameplayTests {
 	}
 	// Starts play on Level 1 and reaches its target of 150, then lets the win finish.
 	static readonly string[] Win = new[] { "click ok" }.Concat (Hits (8)).Concat (new[] { "wait 5.2" }).ToArray ();
-	static string Printed (Action action, bool errors = false) {
+	// What the action prints, to standard output or error.
+	static string Printed (Action action) {
 		StringWriter writer = new StringWriter ();
-		TextWriter old = errors ? Console.Error : Console.Out;
-		if (errors) Console.SetError (writer); else Console.SetOut (writer);
+		TextWriter output = Console.Out, error = Console.Error;
+		Console.SetOut (writer);
+		Console.SetError (writer);
 		action ();
-		if (errors) Console.SetError (old); else Console.SetOut (old);
+		Console.SetOut (output);
+		Console.SetError (error);
 		return writer.ToString ();
 	}
 
@@ -161,9 +164,9 @@ public class GameplayTests {
 		Assert.Equal ("Menu", Play ("Level 1", configuration, "click LoadLevelSelectScreen") ["scene"]);
 		configuration.levels.RemoveAll (level => level.groupId == 1 && level.type == MadLevel.Type.Other);
 		Play ("Level 1", configuration);
-		string error = Printed (() => Program.Command ("click LoadLevelSelectScreen"), true);
+		string error = Printed (() => Program.Command ("click LoadLevelSelectScreen"));
 		Assert.Equal ("gameplay", Run () ["scene"]);
-		Assert.NotEmpty (error);
+		Assert.Contains ("Cannot found level", error);
 	}
 
 	[Fact]
