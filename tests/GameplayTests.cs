@@ -22,12 +22,16 @@ public class GameplayTests {
 			Program.Command (command);
 		return Program.State ().Split ('\n').Select (line => line.Split ('=', 2)).ToDictionary (pair => pair [0], pair => pair [1]);
 	}
+	static string[] Pick (Dictionary<string, string> state, params string[] names) {
+		return names.Select (name => state [name]).ToArray ();
+	}
 	// Civilian hits, one a frame.
 	static string[] Hits (int count) {
 		return Enumerable.Repeat (new[] { "set civildead", "wait 0.02" }, count).SelectMany (pair => pair).ToArray ();
 	}
 	// Starts play on Level 1 and reaches its target of 150, then lets the win finish.
 	static readonly string[] Win = new[] { "click ok" }.Concat (Hits (8)).Concat (new[] { "wait 5.2" }).ToArray ();
+	static readonly string[] WinThenNext = Win.Concat (new[] { "click nextLevel", "wait 2.1" }).ToArray ();
 	// What the action prints, to standard output or error.
 	static string Printed (Action action) {
 		StringWriter writer = new StringWriter ();
@@ -49,7 +53,7 @@ public class GameplayTests {
 		Assert.Equal (Program.game.Player_pos [2].transform.position.ToString (), state ["position"]);
 		Assert.Equal ("0", state ["car"]);
 		Assert.Equal (new[] { "False", "False", "False", "False", "False", "True", "False" },
-			new[] { "RateWind", "successwind", "failwind", "pausewind", "joystick", "cam1", "cam2" }.Select (name => state [name]));
+			Pick (state, "RateWind", "successwind", "failwind", "pausewind", "joystick", "cam1", "cam2"));
 	}
 
 	[Fact]
@@ -102,7 +106,7 @@ public class GameplayTests {
 		MadLevelProfile.SetCompleted ("Level 1", false);
 		Dictionary<string, string> state = Play ("Level 1", new[] { "click ok" }.Concat (Hits (13)).Append ("wait 0.1").ToArray ());
 		Assert.Equal (new[] { "False", "True", "False", "True", "False" },
-			new[] { "cam1", "cam2", "joystick", "completed", "successwind" }.Select (name => state [name]));
+			Pick (state, "cam1", "cam2", "joystick", "completed", "successwind"));
 		string timer = state ["MyTimer"];
 		state = Run ("wait 5");
 		Assert.Equal (timer, state ["MyTimer"]);
@@ -114,11 +118,11 @@ public class GameplayTests {
 	[Fact]
 	public void PauseAndEscapeOpenThePauseCanvasAndResumeCloses () {
 		Dictionary<string, string> state = Play ("Level 1", "click ok", "click pausebutton");
-		Assert.Equal (new[] { "True", "0", "False" }, new[] { "pausewind", "timeScale", "joystick" }.Select (name => state [name]));
+		Assert.Equal (new[] { "True", "0", "False" }, Pick (state, "pausewind", "timeScale", "joystick"));
 		state = Run ("click ResumeButton");
-		Assert.Equal (new[] { "False", "1", "True" }, new[] { "pausewind", "timeScale", "joystick" }.Select (name => state [name]));
+		Assert.Equal (new[] { "False", "1", "True" }, Pick (state, "pausewind", "timeScale", "joystick"));
 		state = Run ("key Escape");
-		Assert.Equal (new[] { "True", "1", "False" }, new[] { "pausewind", "timeScale", "joystick" }.Select (name => state [name]));
+		Assert.Equal (new[] { "True", "1", "False" }, Pick (state, "pausewind", "timeScale", "joystick"));
 	}
 
 	[Theory]
@@ -145,10 +149,10 @@ public class GameplayTests {
 	public void NextLevelPrefersTheExtensionAndFallsBackToTheSelectScreen () {
 		MadLevelConfiguration configuration = Program.Configuration ();
 		configuration.FindLevelByName ("Level 1").extension.Add ("Outro");
-		Assert.Equal ("Outro", Play ("Level 1", configuration, Win.Concat (new[] { "click nextLevel", "wait 2.1" }).ToArray ()) ["scene"]);
+		Assert.Equal ("Outro", Play ("Level 1", configuration, WinThenNext) ["scene"]);
 		configuration = Program.Configuration ();
 		configuration.levels.RemoveAll (level => level.order > 1);
-		Assert.Equal ("MainLevel", Play ("Level 1", configuration, Win.Concat (new[] { "click nextLevel", "wait 2.1" }).ToArray ()) ["scene"]);
+		Assert.Equal ("MainLevel", Play ("Level 1", configuration, WinThenNext) ["scene"]);
 		Assert.Equal ("MainLevel", Play ("Level 1", "click ok", "click nextLevel", "wait 2.1") ["scene"]);
 	}
 
@@ -172,7 +176,7 @@ public class GameplayTests {
 	[Fact]
 	public void RestartStartsTheLevelAgain () {
 		Dictionary<string, string> state = Play ("Level 3", "click ok", "set civildead", "wait 0.1", "click RestartButton", "wait 0.02");
-		Assert.Equal (new[] { "Level 3", "True", "0", "350" }, new[] { "level", "Startcanvas", "levelsore", "MyTimer" }.Select (name => state [name]));
+		Assert.Equal (new[] { "Level 3", "True", "0", "350" }, Pick (state, "level", "Startcanvas", "levelsore", "MyTimer"));
 	}
 
 	[Fact]
@@ -191,7 +195,7 @@ public class GameplayTests {
 			string printed = Printed (() => Program.Command ("click " + answer));
 			Assert.Equal (answer == "Rate1", printed.Contains ("OpenURL"));
 			Dictionary<string, string> state = Run ();
-			Assert.Equal (new[] { "False", "True", "1" }, new[] { "RateWind", "Startcanvas", "timeScale" }.Select (name => state [name]));
+			Assert.Equal (new[] { "False", "True", "1" }, Pick (state, "RateWind", "Startcanvas", "timeScale"));
 		}
 	}
 }
