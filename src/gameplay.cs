@@ -53,7 +53,7 @@ public class gameplay : MonoBehaviour {
 	public bool adsOff;
 	public bool suucessTrig;
 	public static bool AdOnes;
-	private int j;
+	private int successStarted;
 
 
 	// Use this for initialization
@@ -323,147 +323,147 @@ public class gameplay : MonoBehaviour {
 			Lamposttrig = false;
 		}
 		
-		// j latches the win so the success coroutine starts only once per load, even though
+		// successStarted latches the win so the success coroutine starts only once per load, even though
 		// levelsore stays above the target on later frames. Targets here must match the numbers
 		// written in the Start texts.
 		if (MadLevelManager.MadLevel.arguments == "A1"){
-			if(levelsore >= 150 && j == 0)
+			if(levelsore >= 150 && successStarted == 0)
 			{
 				StartCoroutine (waitsuccess ());
-				j = 1;
+				successStarted = 1;
 			}
 		}
 		if (MadLevelManager.MadLevel.arguments == "A2"){
-			if(levelsore >= 250 && j == 0)
+			if(levelsore >= 250 && successStarted == 0)
 			{
 				StartCoroutine (waitsuccess ());
-				j = 1;
+				successStarted = 1;
 			}
 		}
 		if (MadLevelManager.MadLevel.arguments == "A3"){
-			if(levelsore >= 350 && j == 0)
+			if(levelsore >= 350 && successStarted == 0)
 			{
 				StartCoroutine (waitsuccess ());
-				j = 1;
+				successStarted = 1;
 			}
 		}
 		if (MadLevelManager.MadLevel.arguments == "A4"){
-			if(levelsore >= 450 && j == 0)
+			if(levelsore >= 450 && successStarted == 0)
 			{
 				StartCoroutine (waitsuccess ());
-				j = 1;
+				successStarted = 1;
 			}
 		}
 		if (MadLevelManager.MadLevel.arguments == "A5"){
-			if(levelsore >= 570 && j == 0)
+			if(levelsore >= 570 && successStarted == 0)
 			{
 				StartCoroutine (waitsuccess ());
-				j = 1;
+				successStarted = 1;
 			}
 		}
 		if (MadLevelManager.MadLevel.arguments == "A6"){
-			if(levelsore >= 650 && j == 0)
+			if(levelsore >= 650 && successStarted == 0)
 			{
 				StartCoroutine (waitsuccess ());
-				j = 1;
+				successStarted = 1;
 			}
 		}
 		if (MadLevelManager.MadLevel.arguments == "A7"){
-			if(levelsore >= 750 && j == 0)
+			if(levelsore >= 750 && successStarted == 0)
 			{
 				StartCoroutine (waitsuccess ());
-				j = 1;
+				successStarted = 1;
 			}
 		}
 		if (MadLevelManager.MadLevel.arguments == "A8"){
-			if(levelsore >= 850 && j == 0)
+			if(levelsore >= 850 && successStarted == 0)
 			{
 				StartCoroutine (waitsuccess ());
-				j = 1;
+				successStarted = 1;
 			}
 		}
 		if (MadLevelManager.MadLevel.arguments == "A9"){
-			if(levelsore >= 950 && j == 0)
+			if(levelsore >= 950 && successStarted == 0)
 			{
 				StartCoroutine (waitsuccess ());
-				j = 1;
+				successStarted = 1;
 			}
 		}
 		if (MadLevelManager.MadLevel.arguments == "A10"){
-			if(levelsore >= 850 && j == 0)
+			if(levelsore >= 850 && successStarted == 0)
 			{
 				StartCoroutine (waitsuccess ());
-				j = 1;
+				successStarted = 1;
 			}
 		}
 		if (MadLevelManager.MadLevel.arguments == "A11"){
-			if(levelsore >= 950 && j == 0)
+			if(levelsore >= 950 && successStarted == 0)
 			{
 				StartCoroutine (waitsuccess ());
-				j = 1;
+				successStarted = 1;
 			}
 		}
 		if (MadLevelManager.MadLevel.arguments == "A12"){
-			if(levelsore >= 950 && j == 0)
+			if(levelsore >= 950 && successStarted == 0)
 			{
 				StartCoroutine (waitsuccess ());
-				j = 1;
+				successStarted = 1;
 			}
 		}
 		if (MadLevelManager.MadLevel.arguments == "A13"){
-			if(levelsore >= 950 && j == 0)
+			if(levelsore >= 950 && successStarted == 0)
 			{
 				StartCoroutine (waitsuccess ());
-				j = 1;
+				successStarted = 1;
 			}
 		}
 		if (MadLevelManager.MadLevel.arguments == "A14"){
-			if(levelsore >= 1100 && j == 0)
+			if(levelsore >= 1100 && successStarted == 0)
 			{
 				StartCoroutine (waitsuccess ());
-				j = 1;
+				successStarted = 1;
 			}
 		}
 		if (MadLevelManager.MadLevel.arguments == "A15"){
-			if(levelsore >= 1200 && j == 0)
+			if(levelsore >= 1200 && successStarted == 0)
 			{
 				StartCoroutine (waitsuccess ());
-				j = 1;
+				successStarted = 1;
 			}
 		}
 		if (MadLevelManager.MadLevel.arguments == "A16"){
-			if(levelsore >= 1250 && j == 0)
+			if(levelsore >= 1250 && successStarted == 0)
 			{
 				StartCoroutine (waitsuccess ());
-				j = 1;
+				successStarted = 1;
 			}
 		}
 		if (MadLevelManager.MadLevel.arguments == "A17"){
-			if(levelsore >= 1300 && j == 0)
+			if(levelsore >= 1300 && successStarted == 0)
 			{
 				StartCoroutine (waitsuccess ());
-				j = 1;
+				successStarted = 1;
 			}
 		}
 		if (MadLevelManager.MadLevel.arguments == "A18"){
-			if(levelsore >= 1350 && j == 0)
+			if(levelsore >= 1350 && successStarted == 0)
 			{
 				StartCoroutine (waitsuccess ());
-				j = 1;
+				successStarted = 1;
 			}
 		}
 		if (MadLevelManager.MadLevel.arguments == "A19"){
-			if(levelsore >= 1400 && j == 0)
+			if(levelsore >= 1400 && successStarted == 0)
 			{
 				StartCoroutine (waitsuccess ());
-				j = 1;
+				successStarted = 1;
 			}
 		}
 		if (MadLevelManager.MadLevel.arguments == "A20"){
-			if(levelsore >= 1500 && j == 0)
+			if(levelsore >= 1500 && successStarted == 0)
 			{
 				StartCoroutine (waitsuccess ());
-				j = 1;
+				successStarted = 1;
 			}
 		}
 	}
