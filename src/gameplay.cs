@@ -17,14 +17,14 @@ public class gameplay : MonoBehaviour {
 	public Text lvl;
 	public Canvas successwind;
 	public Canvas failwind;
-	public UnityEngine.Canvas pausewind;
+	public Canvas pausewind;
 
 	public  int levelsore;
 	public int totalscore;
 	public Text leveltxt;
 
 	public float MyTimer;
-	public UnityEngine.UI.Text Time1;
+	public Text Time1;
 	public Text totltxt;
 	public Text failed_txt;
 	bool Stoptime;
@@ -278,14 +278,13 @@ public class gameplay : MonoBehaviour {
 	{
 		// Reloaded every frame, so totalscore always reflects the stored value rather than
 		// anything accumulated here. With no key yet, GetInt returns 0.
-		totalscore=PlayerPrefs.GetInt ("TotalScore");;
+		totalscore=PlayerPrefs.GetInt ("TotalScore");
 
 		// While the start screen is up Stoptime is true, so neither branch runs unless MyTimer is
 		// already below 1. The shown label is floored, so 149.7 seconds shows as 149.
 		if (MyTimer > 1 && (Stoptime == false)) {
 			MyTimer -= Time.deltaTime;
-			int timer1 = Mathf.FloorToInt (MyTimer);
-			Time1.text = ("" + timer1);
+			Time1.text = "" + Mathf.FloorToInt (MyTimer);
 		} else if (MyTimer < 1) {
 			MyTimer = 0;
 			joystick.SetActive (false);
